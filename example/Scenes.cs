@@ -16,8 +16,8 @@ public static class Scenes
         PlayMode.Register("MainMenu", MainMenu);
         for (int i = 1; i <= 6; i++)
         {
-            bool last = i == 6;
-            PlayMode.Register("Level" + i, () => Level(last));
+            int number = i;
+            PlayMode.Register("Level" + i, () => Level(number));
         }
         PlayMode.Register("Fireworks", Fireworks);
     }
@@ -40,8 +40,10 @@ public static class Scenes
     // plate and door on the right at z 8..12, the paired plates and gate on the left at z 10..14,
     // the barrier wall on the left at z 16 with the spawn plate behind it, the target on the right
     // at z 15, teleport pads on the right at z 20 and 28, the teleport-to-start pad on the left at
-    // z 26, the finish at z 33, and the kill zone pit beside the right edge at z 7..13.
-    static void Level(bool last)
+    // z 26, the kill zone pit beside the right edge at z 7..13, and the finish at z 33, on the left
+    // in odd levels and on the right in even ones, so a player arriving from the last finish does
+    // not stand in the next one.
+    static void Level(int number)
     {
         Solid("Floor", new Vector3(0f, -0.5f, 15f), new Vector3(12f, 1f, 40f));
         GameObject start = Solid("StartPlatform", Vector3.zero, new Vector3(3f, 0.5f, 3f));
@@ -96,8 +98,8 @@ public static class Scenes
 
         Trigger("KillZone", new Vector3(8f, -2f, 10f), new Vector3(4f, 2f, 6f)).AddComponent<KillZone>();
 
-        GameObject finish = Trigger("Finish", new Vector3(0f, 0.1f, 33f), new Vector3(4f, 0.2f, 3f));
-        if (last)
+        GameObject finish = Trigger("Finish", new Vector3(number % 2 == 1 ? -3f : 3f, 0.1f, 33f), new Vector3(4f, 0.2f, 3f));
+        if (number == 6)
             finish.AddComponent<LastFinishPlatform>();
         else
             finish.AddComponent<FinishPlatform>();

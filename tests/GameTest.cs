@@ -45,6 +45,9 @@ public abstract class GameTest : IDisposable
     protected static int CountTagged(string tag) =>
         UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.CompareTag(tag));
 
+    /// <summary>How many times the game printed this text, such as "sound: hit".</summary>
+    protected int Count(string text) => output.ToString().Split(text).Length - 1;
+
     protected static GameObject Player => GameObject.FindWithTag("Player");
 
     protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;

@@ -61,27 +61,25 @@ namespace UnityEngine
         /// <summary>Builds an object outside every scene: its scripts run only in copies made by Instantiate.</summary>
         public static GameObject Prefab(Func<GameObject> build) => World.Prefab(build);
 
-        // The game's own static fields start again from their initial values.
+        static Dictionary<FieldInfo, object> initialStatics;
+
+        // The game's own static fields start again from their initial values, noted before the first
+        // play; an object made by an initializer (an empty set, say) is made anew.
         static void ResetGameStatics()
         {
-            var flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            if (initialStatics == null)
             {
-                if (a == typeof(PlayMode).Assembly || a.IsDynamic || !a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"))
-                    continue;
-                Type[] types = a.GetTypes();
-                if (!types.Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
-                    continue;
-                foreach (Type t in types.Where(t => !t.Name.StartsWith("<") && !t.ContainsGenericParameters))
-                {
-                    FieldInfo[] fields = t.GetFields(flags).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
-                    if (fields.Length == 0)
-                        continue;
-                    foreach (FieldInfo f in fields)
-                        f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                    t.TypeInitializer?.Invoke(null, null);
-                }
+                var flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                initialStatics = AppDomain.CurrentDomain.GetAssemblies()
+                    .Where(a => !a.IsDynamic && a.GetTypes().Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
+                    .SelectMany(a => a.GetTypes())
+                    .Where(t => !t.Name.StartsWith("<") && !t.ContainsGenericParameters)
+                    .SelectMany(t => t.GetFields(flags))
+                    .Where(f => !f.IsLiteral && !f.IsInitOnly)
+                    .ToDictionary(f => f, f => f.GetValue(null));
             }
+            foreach (KeyValuePair<FieldInfo, object> f in initialStatics)
+                f.Key.SetValue(null, f.Value == null || f.Value is string || f.Value.GetType().IsValueType ? f.Value : Activator.CreateInstance(f.Value.GetType()));
         }
     }
 
@@ -215,7 +213,7 @@ namespace UnityEngine
             for (Type t = from.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || (script && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+                    if (f.GetCustomAttribute<NonSerializedAttribute>() != null || f.IsInitOnly || (script && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
                         continue;
                     f.SetValue(to, MapValue(f.GetValue(from), map));
                 }
