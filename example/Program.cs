@@ -83,7 +83,9 @@ public static class Program
             Vector3 angles = cam.transform.eulerAngles;
             parts.Add($"camera yaw {Signed(angles.y):F0} pitch {Signed(angles.x):F0}");
             Ray aim = cam.ScreenPointToRay(new Vector2(Screen.width / 2, Screen.height / 2));
-            parts.Add("aim " + (Physics.Raycast(aim, out RaycastHit hit, 20f) ? hit.collider.name : "-"));
+            Renderer look = Physics.Raycast(aim, out RaycastHit hit, 20f) ? hit.collider.GetComponent<Renderer>() : null;
+            string materials = look != null ? " [" + string.Join("+", look.materials.Select(m => m.name)) + "]" : "";
+            parts.Add("aim " + (hit.collider != null ? hit.collider.name + materials : "-"));
         }
         if (EnduranceManager.Instance != null)
             parts.Add($"endurance {EnduranceManager.Instance.currentEndurance:F1}");

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class TelekinesisController : MonoBehaviour
 {
-    public GameObject HeldObject { get; private set; }
+    public GameObject HeldObject => grabbedObject != null ? grabbedObject.gameObject : null;
     [Header("Telekinesis Settings")]
     public LayerMask manipulableLayer;
     public float moveSpeed = 10f;
@@ -367,8 +367,7 @@ public class TelekinesisController : MonoBehaviour
    
 
     /// <summary>
-    /// Works only on HeldObject, which this class never assigns, so it has no effect on the object
-    /// grabbed with the mouse.
+    /// Lets the held object go under gravity, with its velocity cleared.
     /// </summary>
     public void Release()
     {
@@ -381,7 +380,7 @@ public class TelekinesisController : MonoBehaviour
                 rb.useGravity = true;
                 rb.velocity = Vector3.zero; // Сбрасываем любые оставшиеся силы
             }
-            HeldObject = null;
+            ReleaseObject();
         }
     }
 
