@@ -39,6 +39,15 @@ public abstract class GameTest : IDisposable
     /// <summary>One line of the example's input, such as "W LeftShift 30" or "click Play".</summary>
     protected static void Step(string line) => Program.Step(line);
 
+    /// <summary>Stands the player on the level's finish and runs frames until the next scene has loaded.</summary>
+    protected static void Finish()
+    {
+        string level = Scene;
+        Player.transform.position = Find("Finish").transform.position;
+        PlayMode.Frame(3);
+        Assert.NotEqual(level, Scene);
+    }
+
     protected static GameObject Find(string name) =>
         UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
 

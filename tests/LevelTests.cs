@@ -109,9 +109,7 @@ public class LevelTests : GameTest
     public void Finishing_level_five_unlocks_and_loads_level_six_at_its_start()
     {
         Start(5);
-        Player.transform.position = Find("Finish").transform.position;
-
-        Step("10");
+        Finish();
 
         Assert.Equal("Level6", Scene);
         Assert.Equal(6, PlayerPrefs.GetInt("UnlockedLevel"));
@@ -122,9 +120,7 @@ public class LevelTests : GameTest
     public void Finishing_level_one_loads_level_two_and_saves_nothing()
     {
         Start(1);
-        Player.transform.position = Find("Finish").transform.position;
-
-        Step("10");
+        Finish();
 
         Assert.Equal("Level2", Scene);
         Assert.False(PlayerPrefs.HasKey("UnlockedLevel"));
@@ -134,9 +130,7 @@ public class LevelTests : GameTest
     public void Last_finish_loads_the_fireworks_without_the_aim_canvas_and_frees_the_cursor()
     {
         Start(6);
-        Player.transform.position = Find("Finish").transform.position;
-
-        Step("3");
+        Finish();
 
         Assert.Equal("Fireworks", Scene);
         Assert.True(PersistentAimCanvas.Instance == null);

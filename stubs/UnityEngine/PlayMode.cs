@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -61,25 +62,32 @@ namespace UnityEngine
         /// <summary>Builds an object outside every scene: its scripts run only in copies made by Instantiate.</summary>
         public static GameObject Prefab(Func<GameObject> build) => World.Prefab(build);
 
-        static Dictionary<FieldInfo, object> initialStatics;
-
-        // The game's own static fields start again from their initial values, noted before the first
-        // play; an object made by an initializer (an empty set, say) is made anew.
+        // The game's own static fields start again from their initial values: each is cleared and
+        // its type's initializer runs again. A game assembly not loaded yet has not changed them.
         static void ResetGameStatics()
         {
-            if (initialStatics == null)
+            var flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (Type t in AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic && a.GetTypes().Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
+                .SelectMany(a => a.GetTypes())
+                .Where(t => !t.Name.StartsWith("<") && !t.ContainsGenericParameters))
             {
-                var flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                initialStatics = AppDomain.CurrentDomain.GetAssemblies()
-                    .Where(a => !a.IsDynamic && a.GetTypes().Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
-                    .SelectMany(a => a.GetTypes())
-                    .Where(t => !t.Name.StartsWith("<") && !t.ContainsGenericParameters)
-                    .SelectMany(t => t.GetFields(flags))
-                    .Where(f => !f.IsLiteral && !f.IsInitOnly)
-                    .ToDictionary(f => f, f => f.GetValue(null));
+                FieldInfo[] fields = t.GetFields(flags).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
+                if (fields.Length == 0)
+                    continue;
+                foreach (FieldInfo f in fields)
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                if (t.TypeInitializer != null)
+                {
+                    // Reflection's Invoke does not run a type initializer a second time; a small
+                    // method that calls it does.
+                    var call = new DynamicMethod("RunTypeInitializer", null, null, t.Module, true);
+                    ILGenerator il = call.GetILGenerator();
+                    il.Emit(OpCodes.Call, t.TypeInitializer);
+                    il.Emit(OpCodes.Ret);
+                    call.Invoke(null, null);
+                }
             }
-            foreach (KeyValuePair<FieldInfo, object> f in initialStatics)
-                f.Key.SetValue(null, f.Value == null || f.Value is string || f.Value.GetType().IsValueType ? f.Value : Activator.CreateInstance(f.Value.GetType()));
         }
     }
 
