@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public static class Scenes
 {
-    public static readonly int Manipulated = LayerMask.NameToLayer("Manipulated");
+    static readonly int Manipulated = LayerMask.NameToLayer("Manipulated");
 
     /// <summary>Build order: 0 MainMenu, 1 to 6 Level1..Level6, 7 Fireworks.</summary>
     public static void Register()

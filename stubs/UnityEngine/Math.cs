@@ -193,7 +193,7 @@ namespace UnityEngine
     public struct LayerMask
     {
         // The project's layers, as its settings name them.
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Manipulated", "PlayerBarrier" };
+        static readonly string[] names = { "Default", "", "Ignore Raycast", "", "", "", "", "", "Manipulated", "PlayerBarrier" };
 
         public int value;
 
@@ -203,11 +203,11 @@ namespace UnityEngine
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public enum KeyCode
     {
         None, Space, Escape, LeftShift, Alpha1, Alpha2, Alpha3, UpArrow, DownArrow, LeftArrow, RightArrow,
-        A, D, E, Q, S, W, Mouse0, Mouse1, Mouse2
+        A, D, S, W, Mouse0, Mouse1, Mouse2
     }
 }

@@ -68,7 +68,8 @@ namespace UnityEngine
         {
             var flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             foreach (Type t in AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic && a.GetTypes().Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
+                .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"))
+                .Where(a => a.GetTypes().Any(t => t.IsSubclassOf(typeof(MonoBehaviour))))
                 .SelectMany(a => a.GetTypes())
                 .Where(t => !t.Name.StartsWith("<") && !t.ContainsGenericParameters))
             {
