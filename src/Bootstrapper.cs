@@ -2,8 +2,9 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// A persistent one-off bootstrapper: the static flag means only the first copy ever creates the
-/// managers, pause menu, player and aim UI.
+/// A persistent bootstrapper: the static flag means only the first copy in a game creates the
+/// managers, pause menu, player and aim UI; once the fireworks have destroyed the GameManager, the
+/// next copy creates them again.
 /// </summary>
 public class Bootstrapper : MonoBehaviour
 {
@@ -17,7 +18,7 @@ public class Bootstrapper : MonoBehaviour
 
     private void Awake()
     {
-        if (initialized)
+        if (initialized && GameManager.Instance != null)
         {
             Destroy(gameObject);
             return;

@@ -73,8 +73,8 @@ public class FireworksSceneController : MonoBehaviour
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;
 
-        // Only four singletons are destroyed here; EnduranceManager and the Bootstrapper's static
-        // flag stay as they are.
+        // Only four singletons are destroyed here; with the GameManager gone, the next level's
+        // Bootstrapper spawns the game's parts again.
         SceneManager.LoadScene(mainMenuScene);
     }
 }

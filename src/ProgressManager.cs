@@ -6,8 +6,8 @@ public static class ProgressManager
 
     public static int GetUnlockedLevel()
     {
-        // With no saved value, level 5 counts as unlocked.
-        return PlayerPrefs.GetInt(LevelKey, 5);
+        // With no saved value, level 1 counts as unlocked.
+        return PlayerPrefs.GetInt(LevelKey, 1);
     }
 
     public static void UnlockNextLevel(int levelJustCompleted)

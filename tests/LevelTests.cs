@@ -117,13 +117,18 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Finishing_level_one_loads_level_two_and_saves_nothing()
+    public void Finishing_level_one_on_a_new_game_loads_and_saves_level_two_and_a_replay_keeps_higher_progress()
     {
         Start(1);
         Finish();
 
         Assert.Equal("Level2", Scene);
-        Assert.False(PlayerPrefs.HasKey("UnlockedLevel"));
+        Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel"));
+
+        PlayerPrefs.SetInt("UnlockedLevel", 4);
+        Start(1);
+        Finish();
+        Assert.Equal(4, PlayerPrefs.GetInt("UnlockedLevel"));
     }
 
     [Fact]

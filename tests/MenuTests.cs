@@ -6,14 +6,14 @@ using Xunit;
 public class MenuTests : GameTest
 {
     [Fact]
-    public void Main_menu_opens_the_levels_panel_dims_locked_levels_and_loads_the_chosen_or_last_unlocked_level()
+    public void Main_menu_opens_the_levels_panel_with_only_level1_open_on_a_new_game_and_loads_the_chosen_or_last_unlocked_level()
     {
         Start(0);
         Step("click Levels");
         for (int i = 1; i <= 6; i++)
         {
             Button button = LevelButton(i);
-            bool open = i <= 5;
+            bool open = i == 1;
             Assert.Equal(open, button.interactable);
             Assert.Equal(open ? 1f : 0.7f, button.GetComponent<CanvasGroup>().alpha);
             Assert.Equal(open ? Color.black : Color.red, button.GetComponentInChildren<Text>().color);
@@ -21,12 +21,12 @@ public class MenuTests : GameTest
         Step("click Back");
         Assert.Null(Find("LevelsPanel"));
         Step("click Levels");
-        Step("click Level2");
-        Assert.Equal("Level2", Scene);
+        Step("click Level1");
+        Assert.Equal("Level1", Scene);
 
         Start(0);
         Step("click Play");
-        Assert.Equal("Level5", Scene);
+        Assert.Equal("Level1", Scene);
 
         Start(0);
         Step("click Exit");
@@ -51,7 +51,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Last_finish_plays_the_fireworks_then_returns_to_the_menu_without_the_persistent_parts()
+    public void Last_finish_plays_the_fireworks_then_returns_to_the_menu_without_the_persistent_parts_and_a_new_game_spawns_them()
     {
         Start(6);
         Finish();
@@ -71,6 +71,16 @@ public class MenuTests : GameTest
         Assert.True(CameraManager.Instance == null);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Assert.True(Cursor.visible);
+
+        Step("click Play");
+        Step("5");
+        Assert.Equal(1, CountTagged("Player"));
+        Assert.NotNull(GameManager.Instance);
+        Assert.NotNull(EnduranceManager.Instance);
+        Assert.NotNull(PersistentAimCanvas.Instance);
+        Vector3 before = Player.transform.position;
+        Step("W 30");
+        Assert.True(Player.transform.position.z > before.z + 1f);
     }
 
     [Fact]
@@ -138,16 +148,6 @@ public class MenuTests : GameTest
             PlayMode.Frame();
             Assert.Equal("MainMenu", Scene);
         }
-    }
-
-    [Fact]
-    public void Progress_moves_forward_past_a_lower_saved_level()
-    {
-        PlayerPrefs.SetInt("UnlockedLevel", 2);
-        Start(4);
-        Finish();
-        Assert.Equal("Level5", Scene);
-        Assert.Equal(5, ProgressManager.GetUnlockedLevel());
     }
 
     static Button LevelButton(int level) => Find("Level" + level).GetComponent<Button>();
