@@ -51,14 +51,15 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Pressure_plate_shows_the_door_while_a_cube_rests_on_it()
+    public void Pressure_plate_shows_the_door_while_a_cube_set_down_sliding_stays_on_it()
     {
         Start(1);
         GameObject door = Find("Plate").GetComponent<ActivationPlatform>().linkedObject;
         Assert.False(door.activeSelf);
 
         Place("Cube2", new Vector3(3f, 0.5f, 8f));
-        Step("5");
+        Find("Cube2").GetComponent<Rigidbody>().velocity = new Vector3(0.2f, 0f, 0f);
+        Step("600");
         Assert.True(door.activeSelf);
         Assert.Contains("sound: plate", output.ToString());
 

@@ -122,6 +122,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         const float Epsilon = 1e-4f;
         const float Gravity = -9.81f;
+        const float Friction = 0.6f;
 
         static List<(Collider trigger, Collider other)> pairs = new List<(Collider, Collider)>();
 
@@ -179,6 +180,7 @@ namespace UnityEngine
                 Vector3 impact = v;
                 Collider col = rb.GetComponent<Collider>();
                 var now = new List<Collider>();
+                bool resting = false;
                 for (int axis = 0; axis < 3; axis++)
                 {
                     Collider hit = null;
@@ -187,9 +189,17 @@ namespace UnityEngine
                     rb.transform.position = p;
                     if (hit == null)
                         continue;
+                    resting |= axis == 1 && v.y < 0f;
                     v[axis] = 0f;
                     if (!now.Contains(hit))
                         now.Add(hit);
+                }
+                // A body resting on a face loses horizontal speed to the contact's friction, down to zero.
+                var flat = new Vector3(v.x, 0f, v.z);
+                if (resting && flat.magnitude > 0f)
+                {
+                    flat *= Mathf.Max(flat.magnitude + Friction * Gravity * dt, 0f) / flat.magnitude;
+                    v = new Vector3(flat.x, v.y, flat.z);
                 }
                 rb.velocity = v;
                 foreach (Collider other in now.Where(o => !rb.touching.Contains(o)))
