@@ -195,11 +195,12 @@ namespace UnityEngine
                         now.Add(hit);
                 }
                 // A body resting on a face loses horizontal speed to the contact's friction, down to zero.
-                var flat = new Vector3(v.x, 0f, v.z);
-                if (resting && flat.magnitude > 0f)
+                float speed = new Vector3(v.x, 0f, v.z).magnitude;
+                if (resting && speed > 0f)
                 {
-                    flat *= Mathf.Max(flat.magnitude + Friction * Gravity * dt, 0f) / flat.magnitude;
-                    v = new Vector3(flat.x, v.y, flat.z);
+                    float scale = Mathf.Max(speed + Friction * Gravity * dt, 0f) / speed;
+                    v.x *= scale;
+                    v.z *= scale;
                 }
                 rb.velocity = v;
                 foreach (Collider other in now.Where(o => !rb.touching.Contains(o)))
