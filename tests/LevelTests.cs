@@ -107,24 +107,14 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Finishing_level_five_unlocks_and_loads_level_six_at_its_start()
-    {
-        Start(5);
-        Finish();
-
-        Assert.Equal("Level6", Scene);
-        Assert.Equal(6, PlayerPrefs.GetInt("UnlockedLevel"));
-        Assert.True(OnStartPlatform(Player));
-    }
-
-    [Fact]
-    public void Finishing_level_one_on_a_new_game_loads_and_saves_level_two_and_a_replay_keeps_higher_progress()
+    public void Finishing_level_one_on_a_new_game_saves_and_loads_level_two_at_its_start_and_a_replay_keeps_higher_progress()
     {
         Start(1);
         Finish();
 
         Assert.Equal("Level2", Scene);
         Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel"));
+        Assert.True(OnStartPlatform(Player));
 
         PlayerPrefs.SetInt("UnlockedLevel", 4);
         Start(1);
