@@ -93,7 +93,8 @@ public class DoubleActivationPlatform : MonoBehaviour
     {
         bool shouldBeActive = validObjectsOnPlatform > 0;
 
-        // Both groups switch together, each into the opposite state of the other.
+        // Both groups switch together, each into the opposite state of the other; with
+        // disableSpawnGroupInitially off the mapping is inverted, so leaving restores the rest state.
         if (shouldBeActive != isActive)
         {
             isActive = shouldBeActive;
@@ -102,14 +103,14 @@ public class DoubleActivationPlatform : MonoBehaviour
             foreach (var obj in objectsToSpawn)
             {
                 if (obj != null)
-                    obj.SetActive(isActive);
+                    obj.SetActive(disableSpawnGroupInitially ? isActive : !isActive);
             }
 
             // Деактивируем/активируем despawn группу (противоположное состояние)
             foreach (var obj in objectsToDespawn)
             {
                 if (obj != null)
-                    obj.SetActive(!isActive);
+                    obj.SetActive(disableSpawnGroupInitially ? !isActive : isActive);
             }
 
             // Воспроизводим звук

@@ -241,9 +241,14 @@ public class TelekinesisController : MonoBehaviour
                     {
                         ObjectMaterialSwitcher.fixedObjects.Add(grabbedObject.gameObject);
                     }
-                }
 
-                ReleaseObject(false);
+                    ReleaseObject(false);
+                }
+                else
+                {
+                    // Без выносливости объект не фиксируется, а падает
+                    ReleaseWithPhysics();
+                }
             }
         }
 
@@ -378,6 +383,8 @@ public class TelekinesisController : MonoBehaviour
             if (rb != null)
             {
                 rb.useGravity = true;
+                rb.drag = 0f;
+                rb.constraints = RigidbodyConstraints.None;
                 rb.velocity = Vector3.zero; // Сбрасываем любые оставшиеся силы
             }
             ReleaseObject();

@@ -74,6 +74,10 @@ public class TeleportPlatform : MonoBehaviour
         
         currentPlayer.transform.position = linkedPlatform.transform.position + linkedPlatform.teleportOffset + safeTeleportOffset;
         
+        // Started on the destination so the flag lives there and its timer is not tied to this
+        // pad; it is set before the controller is back on, so no physics step sends the player back.
+        linkedPlatform.StartCoroutine(linkedPlatform.ResetRecentlyTeleportedFlag());
+        
         // Waits one physics step before the controller is turned back on at the new spot.
         yield return new WaitForFixedUpdate();
         
@@ -93,10 +97,6 @@ public class TeleportPlatform : MonoBehaviour
         }
         
         linkedPlatform.PlayEffects();
-        
-        // Started on the destination so the flag lives there and its timer is not tied to this
-        // pad.
-        linkedPlatform.StartCoroutine(linkedPlatform.ResetRecentlyTeleportedFlag());
         
         isTeleporting = false;
     }

@@ -88,22 +88,29 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Spawn_plate_swaps_its_groups_while_occupied()
+    public void Spawn_plate_swaps_its_groups_while_occupied_and_back_to_their_rest_state()
     {
-        Start(1);
-        var plate = Find("SpawnPlate").GetComponent<DoubleActivationPlatform>();
-        GameObject bridge = plate.objectsToSpawn[0], wall = plate.objectsToDespawn[0];
-        Assert.False(bridge.activeSelf);
+        // The second pass has the spawn group shown at rest, so an occupied plate hides it.
+        foreach (bool spawnHiddenAtRest in new[] { true, false })
+        {
+            PlayMode.Enter(1);
+            var plate = Find("SpawnPlate").GetComponent<DoubleActivationPlatform>();
+            plate.disableSpawnGroupInitially = spawnHiddenAtRest;
+            PlayMode.Frame(5);
+            GameObject bridge = plate.objectsToSpawn[0], wall = plate.objectsToDespawn[0];
+            Assert.Equal(!spawnHiddenAtRest, bridge.activeSelf);
+            Assert.Equal(spawnHiddenAtRest, wall.activeSelf);
 
-        Place("Cube4", new Vector3(-3.5f, 0.5f, 19f));
-        Step("5");
-        Assert.True(bridge.activeSelf);
-        Assert.False(wall.activeSelf);
+            Place("Cube4", new Vector3(-3.5f, 0.5f, 19f));
+            Step("5");
+            Assert.Equal(spawnHiddenAtRest, bridge.activeSelf);
+            Assert.Equal(!spawnHiddenAtRest, wall.activeSelf);
 
-        Place("Cube4", new Vector3(-5.2f, 0.5f, 19f));
-        Step("5");
-        Assert.False(bridge.activeSelf);
-        Assert.True(wall.activeSelf);
+            Place("Cube4", new Vector3(-5.2f, 0.5f, 19f));
+            Step("5");
+            Assert.Equal(!spawnHiddenAtRest, bridge.activeSelf);
+            Assert.Equal(spawnHiddenAtRest, wall.activeSelf);
+        }
     }
 
     [Fact]
@@ -138,6 +145,10 @@ public class LevelTests : GameTest
     public void Teleport_pad_moves_the_player_to_the_linked_pad_and_not_straight_back()
     {
         Start(1);
+        // The pad's trigger reaches up to where the player arrives, and each frame takes several
+        // physics steps.
+        Find("PadB").GetComponent<BoxCollider>().size = new Vector3(2f, 3f, 2f);
+        Time.fixedDeltaTime = 0.005f;
         Player.transform.position = Find("PadA").transform.position;
 
         Step("40");

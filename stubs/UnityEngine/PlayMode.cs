@@ -414,6 +414,7 @@ namespace UnityEngine
         {
             time = 0f;
             deltaTime = 0f;
+            fixedDeltaTime = 0.02f;
             timeScale = 1f;
             frameCount = 0;
         }
