@@ -91,7 +91,7 @@ public class PlayerMovement : MonoBehaviour
 
         animator.SetBool("IsGrounded", isGrounded);
         animator.SetBool("IsJumping", !isGrounded && velocity.y > 0.1f);
-        animator.SetBool("IsFalling", !isGrounded && velocity.y <= 0f);
+        animator.SetBool("IsFalling", (!isGrounded && velocity.y <= 0f) || onSteepSlope);
 
         HandleFootstepSounds();
     }

@@ -14,7 +14,8 @@ public class ThirdPersonCamera : MonoBehaviour
     {
         Vector3 rotationEuler = transform.eulerAngles;
         yaw = rotationEuler.y;
-        pitch = rotationEuler.x;
+        // Euler x reads 0..360, so an upward tilt is taken back to a negative pitch.
+        pitch = rotationEuler.x > 180f ? rotationEuler.x - 360f : rotationEuler.x;
         Cursor.lockState = CursorLockMode.Locked;
     }
 
