@@ -17,7 +17,7 @@ public class LastFinishPlatform : MonoBehaviour
             {
                 // Cleanup happens before LoadScene so the aim canvas is gone and the cursor is
                 // free when the next scene appears.
-                CleanupSingletons(); // <<< сначала чистим всё
+                CleanupSingletons(); // сначала чистим всё
                 SceneManager.LoadScene(nextSceneIndex);
             }
             else

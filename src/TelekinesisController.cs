@@ -161,7 +161,7 @@ public class TelekinesisController : MonoBehaviour
                     break;
                 }
 
-                // <<< НОВОЕ УСЛОВИЕ >>> — запрет захвата собственных детей
+                // Запрет захвата собственных детей
                 if (hit.transform.IsChildOf(GameManager.Instance.player.transform))
                 {
                     Debug.LogWarning("Cannot manipulate player's child object!");
