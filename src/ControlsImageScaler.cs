@@ -40,11 +40,11 @@ public class ControlsImageScaler : MonoBehaviour
 
         // Screens wider than 16:9 scale by height against 1080, others by width against 1920; for
         // example a 960 wide rect on a 16:9 screen gives 0.5.
-        float scaleFactorX = (float)Screen.width / Screen.height > originalAspect ? 
+        float scaleFactor = (float)Screen.width / Screen.height > originalAspect ? 
             rectTransform.rect.height / 1080f : 
             rectTransform.rect.width / 1920f;
 
         // The same factor on X and Y keeps the image's proportions.
-        rectTransform.localScale = new Vector3(scaleFactorX, scaleFactorX, 1f);
+        rectTransform.localScale = new Vector3(scaleFactor, scaleFactor, 1f);
     }
 }
