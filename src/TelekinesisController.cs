@@ -319,18 +319,18 @@ public class TelekinesisController : MonoBehaviour
         rotatingX = Input.GetKey(KeyCode.Alpha1);
         rotatingY = Input.GetKey(KeyCode.Alpha2);
         rotatingZ = Input.GetKey(KeyCode.Alpha3);
-        float rotationInput = Input.GetAxis("Mouse ScrollWheel");
+        float scrollInput = Input.GetAxis("Mouse ScrollWheel");
 
         // With a 1, 2 or 3 key held the wheel rotates instead of changing distance, and position
         // is not updated that frame.
-        if ((rotatingX || rotatingY || rotatingZ) && Mathf.Abs(rotationInput) > 0.01f)
+        if ((rotatingX || rotatingY || rotatingZ) && Mathf.Abs(scrollInput) > 0.01f)
         {
             // Жёсткое вращение, конкретной инерцией которое не перекрывает
             grabbedObjectRb.angularVelocity = Vector3.zero;
 
             // Held axes combine in X, Y, Z order; with scroll 0.1, rotationSpeed 200 and 60 fps
             // the turn is about 0.33 degrees per frame.
-            float angle = rotationInput * rotationSpeed * Time.deltaTime;
+            float angle = scrollInput * rotationSpeed * Time.deltaTime;
 
             Quaternion targetRotation = Quaternion.identity;
 
@@ -345,7 +345,7 @@ public class TelekinesisController : MonoBehaviour
         {
             // Without a rotation key the wheel moves the hold point along the camera ray, clamped
             // to minDistance–maxDistance.
-            currentDistance = Mathf.Clamp(currentDistance + rotationInput * scrollSpeed, minDistance, maxDistance);
+            currentDistance = Mathf.Clamp(currentDistance + scrollInput * scrollSpeed, minDistance, maxDistance);
         }
 
         // Движение через velocity
