@@ -280,13 +280,13 @@ public class TelekinesisController : MonoBehaviour
         float radius = 0.25f;
 
         // Дистанция вниз — на основе высоты игрока плюс запас
-        float maxDistance = playerController.height / 2f + 0.3f;
+        float castDistance = playerController.height / 2f + 0.3f;
 
         // The origin is lifted 0.2 above the pivot so the sphere does not start inside the floor
         // collider.
         Vector3 origin = GameManager.Instance.player.transform.position + Vector3.up * 0.2f;
 
-        RaycastHit[] hits = Physics.SphereCastAll(origin, radius, Vector3.down, maxDistance, manipulableLayer);
+        RaycastHit[] hits = Physics.SphereCastAll(origin, radius, Vector3.down, castDistance, manipulableLayer);
 
         foreach (var hit in hits)
         {
@@ -301,7 +301,7 @@ public class TelekinesisController : MonoBehaviour
         }
 
         // Доп. одиночный рейкаст по центру (если объект очень тонкий)
-        if (Physics.Raycast(origin, Vector3.down, out RaycastHit singleHit, maxDistance))
+        if (Physics.Raycast(origin, Vector3.down, out RaycastHit singleHit, castDistance))
         {
             if (singleHit.collider == targetCollider || singleHit.collider.transform.IsChildOf(targetCollider.transform))
             {
