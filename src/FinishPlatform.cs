@@ -31,10 +31,9 @@ public class FinishPlatform : MonoBehaviour
             if (nextIndex < SceneManager.sceneCountInBuildSettings)
             {
                 // Перед переходом:
-                TelekinesisController tele = other.GetComponent<TelekinesisController>();
-                if (tele != null)
+                if (controller != null)
                 {
-                    tele.ResetTelekinesisState();
+                    controller.ResetTelekinesisState();
                 }
 
                 // Flag set before loading so the persistent GameManager can reposition the player
